@@ -1,0 +1,7 @@
+namespace syberia.Helpers
+{
+    public enum AnalyticType
+    {
+        Error
+    }
+}
