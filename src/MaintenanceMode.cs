@@ -35,7 +35,7 @@ namespace syberia.MaintenanceModeChecker
         public static async Task<bool> InMaitenance()
         {
             // A cached answer is reused only while the last check is newer than _currentCheck
-            // minutes ago (1 minute by default, 10 when maintenance is near); during active
+            // minutes ago (1 minute by default, 10 while maintenance is over 10 minutes off); during active
             // maintenance it is refreshed on every call.
             if (_lastCheck == null || DateTime.Now.AddMinutes(_currentCheck) > _lastCheck || IsInMaintenance)
                 await UpdateMaintenance();
@@ -88,12 +88,13 @@ namespace syberia.MaintenanceModeChecker
 
                 var hReq = request.GetResponseAsync();
 
-                // Races the request against a 1.5 second delay; the request is not cancelled, its
-                // result is just ignored.
+                // Races the request against a 1.5 second delay; the request is not cancelled, a
+                // late response is just disposed when it arrives.
                 var completedTask = await Task.WhenAny(Task.Delay(timeoutMs), hReq);
 
                 if (completedTask != hReq)
                 {
+                    _ = hReq.ContinueWith(t => t.Result.Dispose(), TaskContinuationOptions.OnlyOnRanToCompletion);
                     // A timeout still stamps _lastCheck, so callers wait a full window before
                     // trying again instead of retrying on every call.
                     _lastCheck = DateTime.Now;
@@ -110,7 +111,7 @@ namespace syberia.MaintenanceModeChecker
                 }
 
                 //if the web service responds without a valid JSON we don't do anything
-                var isMatch = new Regex(@"[^a-zA-Z +,[]{}]$").IsMatch(strResult);
+                var isMatch = new Regex(@"[^a-zA-Z +,\[\]{}\s]$").IsMatch(strResult);
                 if (!isMatch)
                 {
                     _response = JsonConvert.DeserializeObject<MaintenanceModeResponse>(strResult);
