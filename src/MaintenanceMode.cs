@@ -86,15 +86,15 @@ namespace syberia.MaintenanceModeChecker
 
                 var timeoutMs = 1500; // 1.5 sec
 
-                var hReq = request.GetResponseAsync();
+                var responseTask = request.GetResponseAsync();
 
                 // Races the request against a 1.5 second delay; the request is not cancelled, a
                 // late response is just disposed when it arrives.
-                var completedTask = await Task.WhenAny(Task.Delay(timeoutMs), hReq);
+                var completedTask = await Task.WhenAny(Task.Delay(timeoutMs), responseTask);
 
-                if (completedTask != hReq)
+                if (completedTask != responseTask)
                 {
-                    _ = hReq.ContinueWith(t => t.Result.Dispose(), TaskContinuationOptions.OnlyOnRanToCompletion);
+                    _ = responseTask.ContinueWith(t => t.Result.Dispose(), TaskContinuationOptions.OnlyOnRanToCompletion);
                     // A timeout still stamps _lastCheck, so callers wait a full window before
                     // trying again instead of retrying on every call.
                     _lastCheck = DateTime.Now;
@@ -102,7 +102,7 @@ namespace syberia.MaintenanceModeChecker
                 }
 
 
-                var webresponse = await hReq;
+                var webresponse = await responseTask;
 
                 var strResult = string.Empty;
                 using (var reader = new StreamReader(webresponse.GetResponseStream()))
@@ -129,7 +129,7 @@ namespace syberia.MaintenanceModeChecker
                     }
 
                 }
-                hReq = null;
+                responseTask = null;
 
             }
             catch (Exception ex)
